@@ -44,6 +44,7 @@ namespace ElbeDex.CallerId.Platforms.Android
 
         private string _lastProcessedNumber = "";
         private DateTime _lastProcessedTime = DateTime.MinValue;
+        private CallerPhoneStateListener? _phoneStateListener;
 
         public override IBinder? OnBind(Intent? intent)
         {
@@ -55,6 +56,10 @@ namespace ElbeDex.CallerId.Platforms.Android
             base.OnCreate();
             Instance = this;
             IsRunning = true;
+
+            _phoneStateListener = new CallerPhoneStateListener(this);
+            var telephonyManager = (TelephonyManager?)GetSystemService(TelephonyService);
+            telephonyManager?.Listen(_phoneStateListener, PhoneStateListenerFlags.CallState);
         }
 
         public override StartCommandResult OnStartCommand(Intent? intent, StartCommandFlags flags, int startId)
@@ -289,6 +294,8 @@ namespace ElbeDex.CallerId.Platforms.Android
         {
             IsRunning = false;
             Instance = null;
+            var telephonyManager = (TelephonyManager?)GetSystemService(TelephonyService);
+            telephonyManager?.Listen(_phoneStateListener, PhoneStateListenerFlags.None);
             base.OnDestroy();
         }
     }
