@@ -50,11 +50,11 @@ namespace Android.App
         public void Notify(int id, Notification notification) => Phone.Notify(id, notification);
     }
 
-    public enum StartCommandResult { NotSticky = 2, Sticky = 1 }
-    [Flags] public enum StartCommandFlags { Redelivery = 1, Retry = 2 }
-    public enum NotificationImportance { Default = 3, High = 4 }
-    public enum NotificationVisibility { Private = 0, Public = 1 }
-    public enum NotificationPriority { Default = 0, Max = 2 }
+    public enum StartCommandResult { Sticky = 1 }
+    [Flags] public enum StartCommandFlags { }
+    public enum NotificationImportance { High = 4 }
+    public enum NotificationVisibility { Public = 1 }
+    public enum NotificationPriority { Max = 2 }
 
     public class ApplicationAttribute : Attribute { }
 
@@ -124,11 +124,10 @@ namespace Android.Content
         internal Type ComponentType { get; }
         internal ComponentName Component { get; private set; }
         internal Net.Uri Data { get; private set; }
-        internal ActivityFlags Flags { get; private set; }
 
         public Intent SetAction(string action) { Action = action; return this; }
         public Intent SetData(Net.Uri data) { Data = data; return this; }
-        public Intent SetFlags(ActivityFlags flags) { Flags = flags; return this; }
+        public Intent SetFlags(ActivityFlags flags) => this;
         public Intent SetComponent(ComponentName component) { Component = component; return this; }
         public Intent PutExtra(string name, string value) { _extras[name] = value; return this; }
         public string GetStringExtra(string name) => _extras.GetValueOrDefault(name);

@@ -15,7 +15,7 @@ namespace Android.OS
         }
     }
 
-    public enum BuildVersionCodes { M = 23, O = 26, Q = 29, Tiramisu = 33, UpsideDownCake = 34 }
+    public enum BuildVersionCodes { M = 23, O = 26, Q = 29, UpsideDownCake = 34 }
 
     public interface IBinder { }
 
@@ -110,7 +110,7 @@ namespace Android.Widget
         public void Show() => Phone.Show("[toast] " + _text);
     }
 
-    public enum ToastLength { Short = 0, Long = 1 }
+    public enum ToastLength { Long = 1 }
 }
 
 namespace Android.Views
