@@ -28,8 +28,9 @@ namespace Android.Stub
         public static ConcurrentDictionary<int, string> Notifications { get; } = new();
         public static AlertArguments Alert => Alerts.TryPeek(out var alert) ? alert : null;
 
-        internal static readonly HashSet<string> Granted = new();
         public static List<PhoneStateListener> Listeners { get; } = new();
+
+        internal static readonly HashSet<string> Granted = new();
         internal static bool BatteryIgnored;
         private static readonly ConcurrentQueue<AlertArguments> Alerts = new();
         private static readonly Dictionary<Type, Service> Services = new();
