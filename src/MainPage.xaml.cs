@@ -30,13 +30,13 @@ public partial class MainPage : ContentPage
         {
             if (Window != null)
             {
-                Window.Activated += (sender, args) =>
-                {
-                    CheckAndRefreshPermissionsUI();
-                };
+                Window.Activated -= OnWindowActivated;
+                Window.Activated += OnWindowActivated;
             }
         };
     }
+
+    private void OnWindowActivated(object sender, EventArgs args) => CheckAndRefreshPermissionsUI();
 
     protected override void OnAppearing()
     {
@@ -153,8 +153,8 @@ public partial class MainPage : ContentPage
         {
             using var client = new HttpClient();
             client.Timeout = TimeSpan.FromSeconds(10);
-            string queryUrl = $"{BaseUrl}/v2/auth/login?Email={Uri.EscapeDataString(EntEmail.Text)}&Password={Uri.EscapeDataString(EntPassword.Text)}";
-            var response = await client.GetAsync(queryUrl);
+            var loginContent = new StringContent(JsonSerializer.Serialize(new LoginRequest { Username = EntEmail.Text, Password = EntPassword.Text }), Encoding.UTF8, "application/json");
+            var response = await client.PostAsync(BaseUrl + "/v2/auth/login", loginContent);
 
             if (response.IsSuccessStatusCode)
             {
@@ -168,7 +168,7 @@ public partial class MainPage : ContentPage
                     Preferences.Set("userEmail", EntEmail.Text);
                     await SecureStorage.SetAsync("SavedEmail", EntEmail.Text);
                     await SecureStorage.SetAsync("SavedPassword", EntPassword.Text);
-                    Preferences.Set("IsRememberMe", true);
+                    Preferences.Set("IsRememberMe", ChkRememberMe.IsChecked);
 
                     int userId = 0;
                     string goId = "";
@@ -235,14 +235,16 @@ public partial class MainPage : ContentPage
                 {
                     await DisplayAlert("Uyarı", "Kullanıcıya tanımlı aktif işletme bulunamadı.", "Tamam");
                     Preferences.Set("storeId", 0);
+                    Preferences.Remove("authToken");
                 }
             }
-            else { await DisplayAlert("Hata", "İşletme bilgileri alınamadı.", "Tamam"); }
+            else { await DisplayAlert("Hata", "İşletme bilgileri alınamadı.", "Tamam"); Preferences.Remove("authToken"); }
         }
         catch (Exception ex)
         {
             await DisplayAlert("Hata", "İşletme sorgusunda hata: " + ex.Message, "Tamam");
             Preferences.Set("storeId", 0);
+            Preferences.Remove("authToken");
         }
     }
 

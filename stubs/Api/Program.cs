@@ -9,6 +9,7 @@ ApiServer.Build(args).Run();
 public record Account(int Id, string Email, string Password, string FullName, string GoId, bool IsAdmin, bool IsStoreUser, int[] Stores);
 public record Store(int Id, string Name, int Status);
 public record ApiData(Account[] Accounts, Store[] Stores);
+public record Credentials(string Username, string Password);
 public record StoreQuery(int UserId, bool IsAdmin);
 public record CallerRecord(string Number, int UserId, int StoreId, string GoId, string DeviceId);
 
@@ -28,9 +29,9 @@ public static class ApiServer
         Account Caller(HttpRequest request) =>
             request.Headers.Authorization.ToString() is var header && header.StartsWith("Bearer ") && tokens.TryGetValue(header[7..], out var account) ? account : null;
 
-        app.MapGet("v2/auth/login", (string email, string password) =>
+        app.MapPost("v2/auth/login", (Credentials login) =>
         {
-            var account = data.Accounts.FirstOrDefault(a => a.Email.Equals(email, StringComparison.OrdinalIgnoreCase) && a.Password == password);
+            var account = data.Accounts.FirstOrDefault(a => a.Email.Equals(login.Username, StringComparison.OrdinalIgnoreCase) && a.Password == login.Password);
             if (account == null) return Results.Ok(new { success = false, message = "User not found" });
             string token = Convert.ToHexString(RandomNumberGenerator.GetBytes(24));
             tokens[token] = account;

@@ -32,7 +32,7 @@ public class LoginTests : PhoneTest
         WaitFor(() => Visible("StkCredentials") && !Visible("StkStoreSelect"));
         Assert.Equal("Giriş Yap", Read(() => View<Button>("BtnLogin").Text));
 
-        Screen.Tap("BtnLogin");
+        Login("admin@elbedex.local", "admin123");
         WaitFor(() => Visible("StkStoreSelect"));
         Screen.Pick(2);
         Screen.Tap("BtnLogin");
@@ -50,6 +50,7 @@ public class LoginTests : PhoneTest
         Phone.Answer(false);
         WaitFor(() => !Visible("LoadingSpinner"));
         Assert.Equal(0, Preferences.Get("storeId", -1));
+        Assert.Equal("", Preferences.Get("authToken", ""));
         Assert.True(Visible("LoginView"));
     }
 
@@ -72,8 +73,15 @@ public class LoginTests : PhoneTest
     }
 
     [Fact]
-    public void Logout_StopsServiceAndFillsTheRememberedLogin()
+    public void Logout_StopsServiceAndFillsTheLoginOnlyWhenRemembered()
     {
+        LoginToStore();
+        Screen.Tap("Çıkış Yap");
+        WaitFor(() => Visible("LoginView"));
+        Assert.False(Preferences.Get("IsRememberMe", false));
+        Assert.Equal("", Read(() => View<Entry>("EntEmail").Text));
+
+        Screen.Tap("Beni Hatırla");
         LoginToStore();
         Screen.Tap("BtnStartService");
         WaitFor(() => Phone.IsRunning(typeof(Platforms.Android.CallerForegroundService)));

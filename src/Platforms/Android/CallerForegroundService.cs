@@ -217,8 +217,8 @@ namespace ElbeDex.CallerId.Platforms.Android
                 using (HttpClient client = new HttpClient())
                 {
                     client.Timeout = TimeSpan.FromSeconds(10);
-                    var uri = $"{ElbeDex.Abstractions.ApiUrl.MainApiUrlWithoutSlash}/v2/auth/login?Email={Uri.EscapeDataString(email)}&Password={Uri.EscapeDataString(password)}";
-                    HttpResponseMessage response = await client.GetAsync(uri);
+                    var loginContent = new StringContent(JsonSerializer.Serialize(new ElbeDex.CallerId.Models.LoginRequest { Username = email, Password = password }), Encoding.UTF8, "application/json");
+                    HttpResponseMessage response = await client.PostAsync(ElbeDex.Abstractions.ApiUrl.MainApiUrlWithoutSlash + "/v2/auth/login", loginContent);
 
                     if (response.IsSuccessStatusCode)
                     {
@@ -343,6 +343,7 @@ namespace ElbeDex.CallerId.Platforms.Android
             }
             catch (Exception)
             {
+                throw;
             }
         }
 
