@@ -302,7 +302,7 @@ public partial class MainPage : ContentPage
             BtnLogFix.IsVisible = !logOk;
 
             bool notifOk = true;
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 33)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Tiramisu)
             {
                 notifOk = await Permissions.CheckStatusAsync<Permissions.PostNotifications>() == PermissionStatus.Granted;
             }
@@ -366,7 +366,7 @@ public partial class MainPage : ContentPage
     }
     private async void OnFixNotifPermissionClicked(object sender, EventArgs e)
     {
-        if ((int)Android.OS.Build.VERSION.SdkInt >= 33) await Permissions.RequestAsync<Permissions.PostNotifications>();
+        if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Tiramisu) await Permissions.RequestAsync<Permissions.PostNotifications>();
         CheckAndRefreshPermissionsUI();
     }
     private void OnFixBatteryPermissionClicked(object sender, EventArgs e) => _callerService.RequestBatteryIgnore();
@@ -407,12 +407,12 @@ public partial class MainPage : ContentPage
     private async Task<bool> CheckAndRequestPermissions()
     {
         PermissionStatus status = PermissionStatus.Granted;
-        if ((int)Android.OS.Build.VERSION.SdkInt < 23) return true;
+        if (Android.OS.Build.VERSION.SdkInt < BuildVersionCodes.M) return true;
 
         status = await Permissions.CheckStatusAsync<Permissions.Phone>();
         if (status != PermissionStatus.Granted) status = await Permissions.RequestAsync<Permissions.Phone>();
 
-        if ((int)Android.OS.Build.VERSION.SdkInt >= 33)
+        if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.Tiramisu)
         {
             var notificationStatus = await Permissions.CheckStatusAsync<Permissions.PostNotifications>();
             if (notificationStatus != PermissionStatus.Granted) await Permissions.RequestAsync<Permissions.PostNotifications>();

@@ -15,7 +15,7 @@ namespace Android.OS
         }
     }
 
-    public enum BuildVersionCodes { M = 23, O = 26, Q = 29, UpsideDownCake = 34 }
+    public enum BuildVersionCodes { M = 23, O = 26, Q = 29, Tiramisu = 33, UpsideDownCake = 34 }
 
     public interface IBinder { }
 
