@@ -23,8 +23,6 @@ public class MainActivity : MauiAppCompatActivity
         {
             base.OnDestroy();
         }
-        catch (Java.Lang.RuntimeException) { }
-        catch (ObjectDisposedException) { }
         catch (Exception) { }
     }
 }
