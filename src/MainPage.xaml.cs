@@ -200,7 +200,6 @@ public partial class MainPage : ContentPage
                 {
                     LblStatus.Text = result?.Message ?? "Giriş başarısız (Kullanıcı bulunamadı).";
                 }
-                result = null;
             }
             else { LblStatus.Text = $"Sunucu Hatası: {response.StatusCode}"; }
         }
@@ -373,8 +372,7 @@ public partial class MainPage : ContentPage
 
     private async Task<bool> CheckCallLogPermissionAndroid()
     {
-        if (Platform.CurrentActivity.CheckSelfPermission(Android.Manifest.Permission.ReadCallLog) == Android.Content.PM.Permission.Granted) return true;
-        return false;
+        return Platform.CurrentActivity.CheckSelfPermission(Android.Manifest.Permission.ReadCallLog) == Android.Content.PM.Permission.Granted;
     }
 
     private async void OnStartServiceClicked(object sender, EventArgs e)

@@ -123,8 +123,7 @@ namespace ElbeDex.CallerId.Platforms.Android
         {
             try
             {
-                var connectivity = Connectivity.Current;
-                if (connectivity.NetworkAccess != NetworkAccess.Internet)
+                if (Connectivity.Current.NetworkAccess != NetworkAccess.Internet)
                 {
                     UpdateNotification("Son: " + phoneNumber + " (İnternet Yok)");
                     return;
