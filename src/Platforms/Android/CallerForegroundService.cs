@@ -325,24 +325,17 @@ namespace ElbeDex.CallerId.Platforms.Android
     {
         public void Start()
         {
-            try
+            var context = global::Android.App.Application.Context;
+            // Singleton Processi başlatmak için Intent gönderiyoruz
+            Intent serviceIntent = new Intent(context, typeof(CallerForegroundService));
+            
+            if (global::Android.OS.Build.VERSION.SdkInt >= global::Android.OS.BuildVersionCodes.O)
             {
-                var context = global::Android.App.Application.Context;
-                // Singleton Processi başlatmak için Intent gönderiyoruz
-                Intent serviceIntent = new Intent(context, typeof(CallerForegroundService));
-                
-                if (global::Android.OS.Build.VERSION.SdkInt >= global::Android.OS.BuildVersionCodes.O)
-                {
-                    context.StartForegroundService(serviceIntent);
-                }
-                else
-                {
-                    context.StartService(serviceIntent);
-                }
+                context.StartForegroundService(serviceIntent);
             }
-            catch (Exception)
+            else
             {
-                throw;
+                context.StartService(serviceIntent);
             }
         }
 
