@@ -40,7 +40,7 @@ namespace ElbeDex.CallerId.Platforms.Android
         public static CallerForegroundService? Instance { get; private set; }
 
         private const string CHANNEL_ID = "evratix_service_channel_v2";
-        private string ApiUrl = ElbeDex.Abstractions.ApiUrl.MainApiUrl + "v2/caller/add";
+        private string CallerAddUrl = ElbeDex.Abstractions.ApiUrl.MainApiUrl + "v2/caller/add";
 
         private string _lastProcessedNumber = "";
         private DateTime _lastProcessedTime = DateTime.MinValue;
@@ -171,7 +171,7 @@ namespace ElbeDex.CallerId.Platforms.Android
                     string jsonContent = JsonSerializer.Serialize(requestWrapper);
                     HttpContent content = new StringContent(jsonContent, Encoding.UTF8, "application/json");
                     
-                    HttpResponseMessage response = await client.PostAsync(ApiUrl, content);
+                    HttpResponseMessage response = await client.PostAsync(CallerAddUrl, content);
 
                     if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized && !isRetry)
                     {
